@@ -109,6 +109,7 @@ namespace BB2StatsGrabber
 
 			Files = new ObservableCollection<ReplayFileItem>();
 			IsBlacklisted = isBlacklisted;
+			IsVerifiedMember = verifiedMember;
 			LeagueId = SaneFilePath.CreateSafePath(name);
 
 			_isAutoUploading = Properties.Settings.Default.AutoUploadLeagues != null 

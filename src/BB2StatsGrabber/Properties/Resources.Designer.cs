@@ -84,7 +84,7 @@ namespace BB2StatsGrabber.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Downloading league overview failed..
+        ///   Looks up a localized string similar to Downloading league overview of &apos;{0}&apos; failed..
         /// </summary>
         internal static string Error_DownloadingLeagueOverviewFailed_format {
             get {
@@ -129,7 +129,7 @@ namespace BB2StatsGrabber.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Status change denied. Please contact the database admins..
+        ///   Looks up a localized string similar to Status change denied. Please contact the database admins. {0}.
         /// </summary>
         internal static string Error_StatusChangeDenied_format {
             get {
@@ -147,7 +147,7 @@ namespace BB2StatsGrabber.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Upload denied. Please contact the database admins..
+        ///   Looks up a localized string similar to Upload denied. Please contact the database admins. {0}.
         /// </summary>
         internal static string Error_UploadDenied_format {
             get {
@@ -201,7 +201,7 @@ namespace BB2StatsGrabber.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Uploading game with teams {0} vs {1}({2}/{3}) ....
+        ///   Looks up a localized string similar to Uploading game {0} ....
         /// </summary>
         internal static string Status_UploadStarted_format {
             get {
@@ -210,7 +210,7 @@ namespace BB2StatsGrabber.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Game with teams {0} vs {1}({2}, {3}) ready for upload.
+        ///   Looks up a localized string similar to Game {0} ready for upload.
         /// </summary>
         internal static string Success_GameReady_format {
             get {
@@ -228,7 +228,7 @@ namespace BB2StatsGrabber.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to League &apos;{3}&apos; game {0}/{1} upload successfull {2}.
+        ///   Looks up a localized string similar to Game {0} upload successfull.
         /// </summary>
         internal static string Success_UploadOK_format {
             get {

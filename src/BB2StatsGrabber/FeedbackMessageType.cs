@@ -1,0 +1,9 @@
+namespace BB2StatsGrabber
+{
+    public enum FeedbackMessageType
+    {
+        Default,
+        Error,
+        Success
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+using System.Windows.Input;
+
+namespace BB2StatsGrabber.Helpers
+{
+    public class RelayCommand : ICommand
+    {
+        private readonly Action<object> _execute;
+
+        public RelayCommand(Action<object> execute)
+        {
+            _execute = execute;
+        }
+
+        public event EventHandler CanExecuteChanged { add { } remove { } }
+
+        public bool CanExecute(object parameter)
+        {
+            return true;
+        }
+
+        public void Execute(object parameter)
+        {
+            _execute(parameter);
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace BB2StatsGrabber
+{
+    public enum ReplayFileItemStatus
+    {
+        Unknown,
+        Available,
+        NotAvailable,
+        Pending
+    }
+}
