@@ -59,7 +59,6 @@ namespace BB2StatsGrabber.Tests
             ReplayFileItem item = ManualGame(ServerFixture.League);
             item.IsManualMatch = false;
             item.File = replayFile;
-            item.LeagueId = SaneFilePath.CreateSafePath(item.LeagueName);
 
             Assert.True(item.Upload());
 
