@@ -133,7 +133,7 @@ namespace BB2StatsGrabber
                     _serverSettings,
                     _league.LeagueName,
                     GameID,
-                    new DateTime(int.Parse(Year), int.Parse(Month),int.Parse(Day)), // Format: year, month, day
+                    new DateTime(int.Parse(Year), int.Parse(Month),Math.Min(int.Parse(Day), DateTime.DaysInMonth(int.Parse(Year), int.Parse(Month)))), // Format: year, month, day
                     HomeTeamName,
                     int.Parse(HomeTeamScore),
                     AwayTeamName,
