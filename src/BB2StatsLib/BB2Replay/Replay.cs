@@ -10,6 +10,8 @@ namespace BB2StatsLib.BB2Replay
     /// </summary>
     public class Replay
     {
+        private static readonly XmlSerializer RowSerializer = new XmlSerializer(typeof(MatchRecord), new XmlRootAttribute("Row"));
+
         /// <summary>
         /// The RulesEventGameFinished/MatchResult/Row of the step that ends the game, or null.
         /// </summary>
@@ -22,7 +24,7 @@ namespace BB2StatsLib.BB2Replay
             Replay replay = new Replay();
             if (row != null)
             {
-                replay.GameFinished = (MatchRecord)new XmlSerializer(typeof(MatchRecord), new XmlRootAttribute("Row")).Deserialize(row.CreateReader());
+                replay.GameFinished = (MatchRecord)RowSerializer.Deserialize(row.CreateReader());
             }
             return replay;
         }
