@@ -99,6 +99,25 @@ namespace BB2StatsGrabber.Tests
         }
 
         [Fact]
+        public void ChosenLeagueIsAutoUploaded()
+        {
+            var league = new ReplayLeague(_feedback, _server.Settings, ServerFixture.League, false);
+            ReplayFileItem item = ManualGame(ServerFixture.League);
+            league.Files.Add(item);
+
+            // the auto-upload leagues setting has no default
+            league.IsAutoUploading = false;
+            league.IsAutoUploading = true;
+            for (int n = 0; n < 100 && _server.Game(item.LeagueId, item.File) == null; n++)
+            {
+                Thread.Sleep(100);
+            }
+
+            Assert.NotNull(_server.Game(item.LeagueId, item.File));
+            Assert.Empty(_feedback.Errors);
+        }
+
+        [Fact]
         public void PendingGameBecomesAvailableOnceTheServerShowsIt()
         {
             ReplayFileItem item = ManualGame(ServerFixture.League);
