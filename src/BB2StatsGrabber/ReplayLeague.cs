@@ -287,7 +287,7 @@ namespace BB2StatsGrabber
 					String lastTeam = "";
 					DateTime lastDate = DateTime.MaxValue;
 
-					foreach (var file in Files)
+					foreach (var file in Files.OrderByDescending(f => f.Date))
 					{
 						var team = file.Team1 + "/" + file.Team2;
 						file.IsProbablyDisconnectedGame = team.Equals(lastTeam) 
