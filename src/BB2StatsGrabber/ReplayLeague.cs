@@ -161,7 +161,7 @@ namespace BB2StatsGrabber
 				try
 				{
 					Thread.Sleep(500);
-					RequestGameInfo(_serverSettings, _feedbackHandler, false);
+					RequestGameInfo(_serverSettings, _feedbackHandler, true);
 				}
 				catch (Exception e)
 				{
