@@ -263,7 +263,7 @@ namespace BB2StatsGrabber
             _notifyIcon.Icon = new System.Drawing.Icon(iconRes);
             NotifyIcon = _notifyIcon;
             IsAutoStarted = Environment.CommandLine.Contains("-autostart");
-            if(IsAutoStarted && (Properties.Settings.Default.AutoUploadLeagues == null || Properties.Settings.Default.AutoUploadLeagues.Count == 0))
+            if(IsAutoStarted && Properties.Settings.Default.AutoUploadLeagues.Count == 0)
             {
                 Environment.Exit(0);
                 return;

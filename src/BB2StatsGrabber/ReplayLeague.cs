@@ -123,10 +123,6 @@ namespace BB2StatsGrabber
 
 		private void SaveAutoUpdating()
 		{
-			if (Properties.Settings.Default.AutoUploadLeagues == null)
-			{
-				Properties.Settings.Default.AutoUploadLeagues = new System.Collections.Specialized.StringCollection();
-			}
 			if (IsAutoUploading)
 			{
 				if (!Properties.Settings.Default.AutoUploadLeagues.Contains(LeagueId))

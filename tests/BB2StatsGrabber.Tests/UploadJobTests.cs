@@ -105,7 +105,7 @@ namespace BB2StatsGrabber.Tests
             ReplayFileItem item = ManualGame(ServerFixture.League);
             league.Files.Add(item);
 
-            // the auto-upload leagues setting has no default
+            // off, then on, whatever the saved setting holds
             league.IsAutoUploading = false;
             league.IsAutoUploading = true;
             for (int n = 0; n < 100 && _server.Game(item.LeagueId, item.File) == null; n++)
