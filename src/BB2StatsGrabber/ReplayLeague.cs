@@ -223,7 +223,7 @@ namespace BB2StatsGrabber
 					files.Sort(new Comparison<ReplayFileItem>((a, b) => b.Date.CompareTo(a.Date)));
 
 					var disabledFiles = new List<ReplayFileItem>();
-					var pendingurFiles = new List<ReplayFileItem>();
+					var pendingUploadFiles = new List<ReplayFileItem>();
 
 					for (int i = 0; i < files.Count; i++)
 					{
@@ -236,7 +236,7 @@ namespace BB2StatsGrabber
                         }
                         else if (f.IsUploadVisible)
 						{
-							pendingurFiles.Add(f);
+							pendingUploadFiles.Add(f);
 							files.RemoveAt(i);
 							i--;
 						}
@@ -250,7 +250,7 @@ namespace BB2StatsGrabber
 
 					// Insert non-uploaded files at the beginning
 					int placeIndex = 0;
-					foreach (var f in pendingurFiles)
+					foreach (var f in pendingUploadFiles)
 					{
 						files.Insert(placeIndex, f);
 						placeIndex++;
