@@ -272,11 +272,11 @@ namespace BB2StatsGrabber
             Date = date;
         }
 
-        public ReplayFileItem(IFeedbackHandler feedback, ServerSettings settings, BB2StatsLib.LeagueGameOverview game, string league, bool leagueIsDisable, bool isVerifiedMember):this()
+        public ReplayFileItem(IFeedbackHandler feedback, ServerSettings settings, BB2StatsLib.LeagueGameOverview game, string league, bool leagueIsBlacklisted, bool isVerifiedMember):this()
         {
             serverSettings = settings;
             feedbackHandler = feedback;
-            IsEditingDisabled = (leagueIsDisable || !isVerifiedMember);
+            IsEditingDisabled = (leagueIsBlacklisted || !isVerifiedMember);
             ServerFileStatus = ReplayFileItemStatus.Available;
             if (game != null)
             {
@@ -301,11 +301,11 @@ namespace BB2StatsGrabber
             LeagueId = SaneFilePath.CreateSafePath(league);
         }
 
-        public ReplayFileItem(IFeedbackHandler feedback, ServerSettings settings, BB2StatsLib.BB2ReplayIndex.MatchRecord record, string file, bool leagueIsDisable, bool isVerifiedMember):this()
+        public ReplayFileItem(IFeedbackHandler feedback, ServerSettings settings, BB2StatsLib.BB2ReplayIndex.MatchRecord record, string file, bool leagueIsBlacklisted, bool isVerifiedMember):this()
         {
             serverSettings = settings;
             feedbackHandler = feedback;
-            IsEditingDisabled = (leagueIsDisable || !isVerifiedMember);
+            IsEditingDisabled = (leagueIsBlacklisted || !isVerifiedMember);
             LocalFileStatus = ReplayFileItemStatus.Available;
             IsManualMatch = false;
             IsDisabledMatch = false;
