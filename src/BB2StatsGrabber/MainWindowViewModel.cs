@@ -258,10 +258,9 @@ namespace BB2StatsGrabber
                 Properties.Settings.Default.Save();
             }
 
-            var _notifyIcon = new System.Windows.Forms.NotifyIcon();
+            NotifyIcon = new System.Windows.Forms.NotifyIcon();
             var iconRes = Application.GetResourceStream(new System.Uri("pack://application:,,,/BB2StatsGrabber;component/Resources/BB2StatsGrabberIcon.ico")).Stream;
-            _notifyIcon.Icon = new System.Drawing.Icon(iconRes);
-            NotifyIcon = _notifyIcon;
+            NotifyIcon.Icon = new System.Drawing.Icon(iconRes);
             IsAutoStarted = Environment.CommandLine.Contains("-autostart");
             if(IsAutoStarted && Properties.Settings.Default.AutoUploadLeagues.Count == 0)
             {
