@@ -379,7 +379,6 @@ namespace BB2StatsGrabber
                     SetStatus(Properties.Resources.Progress_SearchingForGames);
                     foreach (string file in Directory.GetFiles(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "BloodBowl2", "Profiles"), "ReplayIndex.xml", SearchOption.AllDirectories))
                     {
-                        int cnt = 0;
                         ReplayIndex index = ReplayIndex.CreateFromString(File.ReadAllText(file));
                         foreach (MatchRecord mr in index.Matches.MatchRecord)
                         {
@@ -389,7 +388,6 @@ namespace BB2StatsGrabber
                                 {
                                     ReplayFileItem rfi = new ReplayFileItem(this, _serverSettings, mr, file, false, false);
                                     gameItems.Add(rfi);
-                                    cnt++;
                                 }
                             }
                             catch(Exception e)
@@ -397,7 +395,6 @@ namespace BB2StatsGrabber
                                 Console.WriteLine(mr.ReplayFileName + " : " + e.ToString());
                             }
                         }
-                        cnt = 0;
                         foreach (RowMatchRecord mr in index.Matches.RowMatchRecord)
                         {
                             try
@@ -406,7 +403,6 @@ namespace BB2StatsGrabber
                                 {
                                     ReplayFileItem rfi = new ReplayFileItem(this, _serverSettings, mr, file, false, false);
                                     gameItems.Add(rfi);
-                                    cnt++;
                                 }
                             }
                             catch
