@@ -53,7 +53,7 @@ namespace BB2StatsGrabber
 
 		private static void StartServer()
 		{
-			var task = System.Threading.Tasks.Task.Factory.StartNew(() =>
+			System.Threading.Tasks.Task.Factory.StartNew(() =>
 																		{
 																			_server = new TcpListener(System.Net.IPAddress.Parse("127.0.0.1"), _port);
 																			_server.Start();
@@ -65,8 +65,7 @@ namespace BB2StatsGrabber
 																					Console.WriteLine("Waiting for client");
 																					Socket InSocket = _server.AcceptSocket();
 																					var Buffer = new Byte[4096];
-																					int read = InSocket.Receive(Buffer);
-																					String data = Encoding.UTF8.GetString(Buffer, 0, read);
+																					InSocket.Receive(Buffer);
 
 																					Console.WriteLine("Executing request");
 																					if (_mainWindow != null)
