@@ -362,7 +362,7 @@ namespace BB2StatsGrabber
                     feedbackHandler.SetSuccess(String.Format(Properties.Resources.Success_GameReady_format, ToString()));
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
         }
